@@ -6,11 +6,11 @@ public class HudJoinCode : MonoBehaviour
     public string CodeToAddress(string code)
     {
         string returnString = "";
-        foreach (string str in Regex.Split(code, @"(?<=^(.{2})+)"))
+        foreach (string str in Regex.Split(code, @"(?<=^(?:.{2})+)(?!$)"))
         {
-            returnString += int.Parse(str, System.Globalization.NumberStyles.HexNumber);
+            returnString += int.Parse(str, System.Globalization.NumberStyles.HexNumber) + ".";
         }
-        return returnString;
+        return returnString.TrimEnd('.');
     }
 
     public string AddressToCode(string ipAddress)

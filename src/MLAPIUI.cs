@@ -10,6 +10,7 @@ public class MLAPIUI : NetworkedBehaviour
 {
     public GameObject menuPanel;
     public GameObject inApp;
+    public string innovationAddress = "203.0.113.10";
 
 
     InputField _IPInput;
@@ -37,7 +38,7 @@ public class MLAPIUI : NetworkedBehaviour
         var transport = NetworkingManager.Singleton.GetComponent<UnetTransport>();
         if (_IPInput.text.ToLower() == "innovation")
         {
-            _IPInput.text = "203.0.113.10";
+            _IPInput.text = innovationAddress;
         }
 
         transport.ConnectAddress = _IPInput.text;
@@ -67,6 +68,8 @@ public class MLAPIUI : NetworkedBehaviour
 
     public void Disconnect()
     {
+        if (IsServer)
+            UpnpNetworkManager.RemoveUpnp();
         if (IsHost)
         {
             NetworkingManager.Singleton.StopHost();

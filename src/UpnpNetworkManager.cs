@@ -10,6 +10,11 @@ using MLAPI.Logging;
 [AddComponentMenu("")]
 public class UpnpNetworkManager : NetworkingManager
 {
+    void Awake()
+    {
+        OnServerStarted += OnServerInitialized;
+    }
+
     void OnServerInitialized()
     {
         EstablishUpnp();
