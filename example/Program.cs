@@ -8,6 +8,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using MLAPI;
+using MLAPI.Prototyping;
 using MLAPI.Transports.UNET;
 using NATUPNPLib;
 using UnityEngine;
@@ -27,18 +28,14 @@ public static class Program
     {
         CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         if (args.Contains("-nographics"))
-        {
             SystemInfo.graphicsDeviceType = GraphicsDeviceType.Null;
-        }
         SceneManager.Builder = BuildScene;
         SceneManager.LoadScene("Main");
         var commands = new BlockingCollection<string>();
         new Thread(() =>
         {
             for (string line; (line = Console.ReadLine()) != null;)
-            {
                 commands.Add(line);
-            }
             commands.CompleteAdding();
         }) { IsBackground = true }.Start();
         int waitFrames = 0;
@@ -47,13 +44,9 @@ public static class Program
         {
             Engine.Frame();
             while (waitFrames == 0 && commands.TryTake(out var line))
-            {
                 waitFrames = Run(line.Trim().Split(' '));
-            }
             if (waitFrames < 0 || waitFrames == 0 && commands.IsCompleted)
-            {
                 return;
-            }
             waitFrames = Math.Max(0, waitFrames - 1);
             Thread.Sleep((int)Math.Max(0, frame * 20 - clock.ElapsedMilliseconds));
         }
@@ -225,6 +218,7 @@ public static class Program
     {
         var player = Go("Player", null, "Player", 0, 1, 0);
         player.AddComponent<NetworkedObject>();
+        player.AddComponent<NetworkedTransform>();
         player.AddComponent<CharacterController>().size = new Vector3(1, 2, 1);
         player.AddComponent<SkinnedMeshRenderer>();
         var camParent = Go("CamParent", player, "Untagged", 0, 1.6f, 0);

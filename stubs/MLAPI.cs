@@ -94,9 +94,7 @@ namespace MLAPI
         {
             listener?.Stop();
             foreach (var c in clients.Values)
-            {
                 c.tcp.Close();
-            }
             StopClient();
         }
 
@@ -109,9 +107,7 @@ namespace MLAPI
             inbox.Clear();
             IsServer = IsClient = false;
             foreach (var o in SpawnedObjects.Values)
-            {
                 Destroy(o.gameObject);
-            }
             SpawnedObjects.Clear();
         }
 
@@ -165,18 +161,14 @@ namespace MLAPI
             var stream = new MemoryStream();
             stream.WriteByte(kind);
             foreach (var v in values)
-            {
                 stream.Write(BitConverter.GetBytes(v));
-            }
             return stream.ToArray();
         }
 
         void Broadcast(byte[] message)
         {
             foreach (var c in clients.Values)
-            {
                 c.Send(message);
-            }
         }
 
         void SpawnPlayer(ulong owner)
@@ -266,9 +258,7 @@ namespace MLAPI
                 clients[c.id] = c;
                 c.Send(Message(Hello, c.id));
                 foreach (var o in SpawnedObjects.Values)
-                {
                     c.Send(Message(Spawn, o.NetworkId, o.OwnerClientId));
-                }
                 SpawnPlayer(c.id);
             }
             else if (clients.ContainsKey(c.id))
@@ -282,17 +272,13 @@ namespace MLAPI
         void Receive(BinaryReader r, ulong sender, bool toServer)
         {
             if (!SpawnedObjects.TryGetValue(r.ReadUInt64(), out var o))
-            {
                 return;
-            }
             string type = r.ReadString(), method = r.ReadString();
             var b = o.gameObject.components.OfType<NetworkedBehaviour>().First(x => x.GetType().Name == type);
             var m = Engine.Find(b.GetType(), method);
             var server = m.GetCustomAttribute<ServerRPC>();
             if (toServer ? server != null && (!server.RequireOwnership || o.OwnerClientId == sender) : m.GetCustomAttribute<ClientRPC>() != null)
-            {
                 Invoke(b, m, sender, r.ReadBytes(r.ReadInt32()));
-            }
         }
 
         static void Invoke(NetworkedBehaviour b, MethodInfo m, ulong sender, byte[] data)
@@ -329,18 +315,12 @@ namespace MLAPI
         internal void ClientRpc(NetworkedBehaviour b, MethodInfo m, byte[] data, ulong? except)
         {
             if (!IsServer)
-            {
                 return;
-            }
             var message = RpcMessage(b, m, data);
             foreach (var c in clients.Values.Where(c => c.id != except))
-            {
                 c.Send(message);
-            }
             if (IsHost && except != LocalClientId)
-            {
                 Invoke(b, m, 0, data);
-            }
         }
     }
 
@@ -375,6 +355,28 @@ namespace MLAPI
         public void InvokeServerRpc(Action<Vector3> method, Vector3 v, string channel = null) => Manager.ServerRpc(this, method.Method, Bytes(v));
 
         public void InvokeClientRpcOnEveryone(Action<Vector3> method, Vector3 v, string channel = null) => Manager.ClientRpc(this, method.Method, Bytes(v), null);
+    }
+}
+
+namespace MLAPI.Prototyping
+{
+    public class NetworkedTransform : NetworkedBehaviour
+    {
+        void FixedUpdate()
+        {
+            if (IsOwner)
+                InvokeServerRpc(ServerMove, transform.position);
+        }
+
+        [ServerRPC]
+        void ServerMove(Vector3 position) => InvokeClientRpcOnEveryone(ClientMove, position);
+
+        [ClientRPC]
+        void ClientMove(Vector3 position)
+        {
+            if (!IsOwner)
+                transform.position = position;
+        }
     }
 }
 

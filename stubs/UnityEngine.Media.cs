@@ -91,9 +91,7 @@ namespace UnityEngine
         {
             using var image = new Image<Rgb24>(width, height);
             for (int i = 0; i < pixels.Length; i++)
-            {
                 image[i % width, i / width] = new Rgb24(pixels[i].r, pixels[i].g, pixels[i].b);
-            }
             var output = new MemoryStream();
             image.SaveAsJpeg(output, new JpegEncoder { Quality = quality });
             return output.ToArray();
@@ -126,9 +124,7 @@ namespace UnityEngine
             var picture = new Color32[width * height];
             int shift = (int)(Time.time * 60);
             for (int i = 0; i < picture.Length; i++)
-            {
                 picture[i] = new Color32((byte)(i % width + shift), (byte)(i / width), (byte)shift, 255);
-            }
             return picture;
         }
     }
@@ -145,18 +141,14 @@ namespace UnityEngine
         public bool GetData(float[] target, int offsetSamples)
         {
             for (int i = 0; i < target.Length; i++)
-            {
                 target[i] = data[(offsetSamples * channels + i) % data.Length];
-            }
             return true;
         }
 
         public bool SetData(float[] source, int offsetSamples)
         {
             for (int i = 0; i < source.Length; i++)
-            {
                 data[(offsetSamples * channels + i) % data.Length] = source[i];
-            }
             return true;
         }
     }
@@ -184,9 +176,7 @@ namespace UnityEngine
             started = Time.time;
             recording = AudioClip.Create("Microphone", lengthSec * frequency, 1, frequency, false);
             for (int i = 0; i < recording.data.Length; i++)
-            {
                 recording.data[i] = 0.5f * MathF.Sin(2 * MathF.PI * 440 * i / frequency);
-            }
             return recording;
         }
 

@@ -193,13 +193,9 @@ namespace UnityEngine
             var all = Colliders();
             var now = all.Where(t => t.isTrigger).SelectMany(t => all.Where(o => o.gameObject != t.gameObject && t.Overlaps(o)).Select(o => (t, o))).ToHashSet();
             foreach (var (t, o) in now.Except(inside).ToArray())
-            {
                 Engine.SendToObject(t.gameObject, "OnTriggerEnter", o);
-            }
             foreach (var (t, o) in inside.Except(now).Where(p => p.Item1 != null && p.Item2 != null).ToArray())
-            {
                 Engine.SendToObject(t.gameObject, "OnTriggerExit", o);
-            }
             inside = now;
         }
 
@@ -208,9 +204,7 @@ namespace UnityEngine
             hit = default;
             var best = Colliders().Select(c => (c, d: c.Enter(ray))).Where(p => p.d > 0 && p.d <= maxDistance).OrderBy(p => p.d).FirstOrDefault();
             if (best.c is null)
-            {
                 return false;
-            }
             hit = new RaycastHit { transform = best.c.transform, distance = best.d };
             return true;
         }

@@ -24,9 +24,7 @@ public class RoomTests
         foreach (var (program, _) in programs)
         {
             if (!program.WaitForExit(60000))
-            {
                 program.Kill();
-            }
         }
         return programs.Select(p => p.output.Result.Split("== show").Skip(1).ToArray()).ToArray();
     }
@@ -155,11 +153,12 @@ public class RoomTests
     }
 
     [Fact]
-    public void InsideTheBreakoutRoomThePlayersOutsideAreSilent()
+    public void InsideTheBreakoutRoomThePlayersOutsideAreSilentAndTheReverse()
     {
-        var shows = Run("", "click Host; wait 2.5; show; click BrkTP; wait 0.2; show", Join + "wait 3")[0];
-        Assert.Contains("volume=1", Player(shows[0], false));
-        Assert.Contains("volume=0", Player(shows[1], false));
+        var shows = Run("", "click Host; wait 2.5; show; click BrkTP; wait 0.5; show; wait 1", Join + "wait 2.5; show");
+        Assert.Contains("volume=1", Player(shows[0][0], false));
+        Assert.Contains("volume=0", Player(shows[0][1], false));
+        Assert.Contains("pos=(-4.00, 0.00, 27.00) yaw=0 pitch=0 walk=0 body=FFFFFF head=FFFFFF hand=off mute=off volume=0", Player(shows[1][0], false));
     }
 
     [Fact]

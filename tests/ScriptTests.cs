@@ -11,9 +11,7 @@ public class ScriptTests
     {
         Input.SetAxis(axis, value);
         for (int i = 0; i < count; i++)
-        {
             Engine.Frame();
-        }
         Input.SetAxis(axis, 0);
     }
 
