@@ -175,10 +175,6 @@ public static class Program
         buttons.inApp = ui.inApp;
         buttons.MuteButton = NewButton("Mute", ui.inApp);
         buttons.raiseHandButton = NewButton("RaiseHand", ui.inApp);
-        buttons.MuteImage = new Sprite();
-        buttons.MutedImage = new Sprite();
-        buttons.raiseHandImage = new Sprite();
-        buttons.raisedHandImage = new Sprite();
         buttons.settings = Go("SettingsPanel", canvas);
         buttons.nameField = NewField("NameField", buttons.settings);
         buttons.menu = Go("InAppMenuPanel", canvas);

@@ -26,6 +26,10 @@ public class BreakoutRoom : NetworkedBehaviour
                 foreach (GameObject player in playersInRoom)
                 {
                     playersOutside.Remove(player);
+                    if (!player.GetComponent<NetworkedObject>().IsLocalPlayer)
+                    {
+                        player.GetComponentInChildren<AudioSource>().volume = 1f;
+                    }
                 }
                 foreach (GameObject player in playersOutside)
                 {
@@ -74,6 +78,13 @@ public class BreakoutRoom : NetworkedBehaviour
             }
             else
             {
+                foreach (GameObject player in GameObject.FindGameObjectsWithTag("Player"))
+                {
+                    if (!player.GetComponent<NetworkedObject>().IsLocalPlayer)
+                    {
+                        player.GetComponentInChildren<AudioSource>().volume = 1f;
+                    }
+                }
                 foreach (GameObject player in playersInRoom)
                 {
                     player.GetComponentInChildren<AudioSource>().volume = 0f;

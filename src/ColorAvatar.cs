@@ -23,7 +23,7 @@ public class ColorAvatar : NetworkedBehaviour
         #endregion
     }
 
-    void FixedUpdate()
+    void Update()
     {
         if (!IsLocalPlayer)
         {
@@ -36,7 +36,7 @@ public class ColorAvatar : NetworkedBehaviour
     {
        if (Input.anyKey)
        {
-            for (int i = 0; i <= 8; i++)
+            for (int i = 1; i <= 8; i++)
             {
                 if (Input.GetKeyDown(i.ToString()))
                 {

@@ -46,7 +46,7 @@ public class MicrophoneHandler : NetworkedBehaviour
                 using (PooledBitWriter writer = PooledBitWriter.Get(stream))
                 {
                     int pos = Microphone.GetPosition(null);
-                    int diff = pos - lastSample;
+                    int diff = (pos - lastSample + c.samples) % c.samples;
                     if (diff > 0)
                     {
                         float[] samples = new float[diff * c.channels];
@@ -80,6 +80,10 @@ public class MicrophoneHandler : NetworkedBehaviour
             float[] samples = ToFloatArray(reader.ReadByteArray());
 
             // Prepare our audiosource
+            if (_audioSource.clip != c)
+            {
+                Destroy(_audioSource.clip);
+            }
             _audioSource.clip = AudioClip.Create("Voice Chat Received from Server", samples.Length, 1, FREQUENCY, false);
             _audioSource.clip.SetData(samples, 0);
 

@@ -65,7 +65,7 @@ public class MultipleController : NetworkedBehaviour
         else
         {
             velocity -= (Gravity * Time.deltaTime);
-            characterController.Move(new Vector3(0, velocity , 0));
+            characterController.Move(new Vector3(0, velocity , 0) * Time.deltaTime);
         }
         vertical = 0;
 
@@ -132,7 +132,7 @@ public class MultipleController : NetworkedBehaviour
         using (var writer = PooledBitWriter.Get(stream))
         {
             writer.WriteInt16((short)camRot);
-            writer.WriteByte((byte)vertical);
+            writer.WriteByte((byte)(sbyte)vertical);
             InvokeServerRpcPerformance(ServerChangeCamRotation, stream, "FragTransport");
         }
     }
@@ -149,7 +149,7 @@ public class MultipleController : NetworkedBehaviour
         using (var reader = PooledBitReader.Get(stream))
         {
             camParent.rotation = Quaternion.Euler(new Vector3(reader.ReadInt16(), camParent.eulerAngles.y, camParent.eulerAngles.z));
-            vertical = Mathf.RoundToInt(reader.ReadByte());
+            vertical = Mathf.RoundToInt((sbyte)reader.ReadByte());
         }
     }
 

@@ -46,7 +46,7 @@ public class PlayerController : NetworkedBehaviour
         else
         {
             velocity -= (Gravity * Time.deltaTime);
-            characterController.Move(new Vector3(0, velocity, 0));
+            characterController.Move(new Vector3(0, velocity, 0) * Time.deltaTime);
         }
 
         

@@ -18,19 +18,19 @@ public class PlayerMovement : NetworkedBehaviour
 
     if(Input.GetButton("Horizontal") ||  Input.GetButton("Vertical")){
     horizontalVelocity = new Vector3(Input.GetAxisRaw("Horizontal"), 0, Input.GetAxisRaw("Vertical"));
-    CmdMove();
+    InvokeServerRpc(CmdMove, horizontalVelocity);
 
     }
     
     }
 
     [ServerRPC]
-    private void CmdMove(){
-    RpcMove();
+    private void CmdMove(Vector3 v){
+    InvokeClientRpcOnEveryone(RpcMove, v);
     }
 
     [ClientRPC]
-    private void RpcMove(){
-    transform.Translate(horizontalVelocity * Time.deltaTime);
+    private void RpcMove(Vector3 v){
+    transform.Translate(v * Time.deltaTime);
     }
 }

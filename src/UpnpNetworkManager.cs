@@ -31,7 +31,7 @@ public class UpnpNetworkManager : NetworkingManager
 
             foreach (IStaticPortMapping mapping in upnpnat.StaticPortMappingCollection)
             {
-                print(string.Format("{0} || {1} || {2} || {3} ||{4}", mapping.InternalPort, mapping.InternalPort, mapping.ExternalIPAddress, mapping.Protocol, mapping.Description));
+                print(string.Format("{0} || {1} || {2} || {3} ||{4}", mapping.ExternalPort, mapping.InternalPort, mapping.ExternalIPAddress, mapping.Protocol, mapping.Description));
             }
         }
     }

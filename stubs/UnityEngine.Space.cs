@@ -137,7 +137,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Transform transform;
-        public float distance;
     }
 
     public class Collider : Component
@@ -205,7 +204,7 @@ namespace UnityEngine
             var best = Colliders().Select(c => (c, d: c.Enter(ray))).Where(p => p.d > 0 && p.d <= maxDistance).OrderBy(p => p.d).FirstOrDefault();
             if (best.c is null)
                 return false;
-            hit = new RaycastHit { transform = best.c.transform, distance = best.d };
+            hit = new RaycastHit { transform = best.c.transform };
             return true;
         }
     }

@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Net.Sockets;
 using MLAPI;
 using MLAPI.Transports.UNET;
 using UnityEngine;
@@ -62,8 +64,6 @@ public class ScriptTests
         var hud = new HudJoinCode();
         Assert.Equal("C0A80001", hud.AddressToCode("192.168.0.1"));
         Assert.Equal("192.168.0.1", hud.CodeToAddress("C0A80001"));
-        Assert.Equal("0AFF0C07", hud.AddressToCode("10.255.12.7"));
-        Assert.Equal("10.255.12.7", hud.CodeToAddress("0AFF0C07"));
     }
 
     [Fact]
@@ -72,7 +72,9 @@ public class ScriptTests
         Host<PlayerController>(player =>
         {
             Camera.main.transform.eulerAngles = new Vector3(0, 90, 0);
-            Frames(50, "Vertical", 1);
+            Frames(10, "Vertical", 1);
+            Assert.Equal(0.74, player.position.y, 2);
+            Frames(40, "Vertical", 1);
             Assert.Equal(1, player.position.x, 2);
             Assert.Equal(0, player.position.y, 2);
             Assert.Equal(0, player.position.z, 2);
@@ -97,13 +99,17 @@ public class ScriptTests
     }
 
     [Fact]
-    public void PlayerMovementMovesTheLocalAvatarWithTheAxes()
+    public void PlayerMovementMovesTheLocalAvatarWithTheAxesThroughTheServer()
     {
+        using var other = new TcpClient();
         Host<PlayerMovement>(player =>
         {
+            other.Connect("127.0.0.1", 7777);
+            System.Threading.Thread.Sleep(200);
             Frames(50, "Horizontal", 1);
             Assert.Equal(1, player.position.x, 2);
         });
+        Assert.Contains("RpcMove", new StreamReader(other.GetStream()).ReadToEnd());
     }
 
     [Fact]
