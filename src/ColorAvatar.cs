@@ -60,11 +60,11 @@ public class ColorAvatar : NetworkedBehaviour
     [ServerRPC]
     void ServerSendCharacterColor(ulong clientId, System.IO.Stream stream)
     {
-        InvokeClientRpcOnEveryoneExceptPerformance(ClienSetCharacterColor, clientId, stream, "FragTransport");
+        InvokeClientRpcOnEveryoneExceptPerformance(ClientSetCharacterColor, clientId, stream, "FragTransport");
     }
 
     [ClientRPC]
-    void ClienSetCharacterColor(ulong clientId, System.IO.Stream stream)
+    void ClientSetCharacterColor(ulong clientId, System.IO.Stream stream)
     {
         using (PooledBitReader reader = PooledBitReader.Get(stream))
         {
