@@ -17,7 +17,7 @@ public class HighlightObject : NetworkedBehaviour
         //Raycast Select
         if (Physics.Raycast(characterCamera.ViewportPointToRay(Vector3.one * 0.5f), out RaycastHit hit, 5f))
         {
-            PickableItem po = hit.transform.GetComponent <PickableItem>() as PickableItem;
+            PickableItem po = hit.transform.GetComponent<PickableItem>();
 
             if (po != null)
             {

@@ -149,7 +149,7 @@ public class MultipleController : NetworkedBehaviour
         using (var reader = PooledBitReader.Get(stream))
         {
             camParent.rotation = Quaternion.Euler(new Vector3(reader.ReadInt16(), camParent.eulerAngles.y, camParent.eulerAngles.z));
-            vertical = Mathf.RoundToInt((sbyte)reader.ReadByte());
+            vertical = (sbyte)reader.ReadByte();
         }
     }
 

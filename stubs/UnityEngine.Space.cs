@@ -76,7 +76,6 @@ namespace UnityEngine
     public static class Mathf
     {
         public static float Clamp(float value, float min, float max) => Math.Clamp(value, min, max);
-        public static int RoundToInt(float f) => (int)MathF.Round(f);
     }
 
     public class Transform : Component
