@@ -14,7 +14,7 @@ public class PlayerMovement : NetworkedBehaviour
         return;
     }
 
-    horizontalVelocity = Vector2.zero;
+    horizontalVelocity = Vector3.zero;
 
     if(Input.GetButton("Horizontal") ||  Input.GetButton("Vertical")){
     horizontalVelocity = new Vector3(Input.GetAxisRaw("Horizontal"), 0, Input.GetAxisRaw("Vertical"));

@@ -22,13 +22,6 @@ namespace UnityEngine
         public override string ToString() => $"({x:F2}, {y:F2}, {z:F2})";
     }
 
-    public struct Vector2
-    {
-        public float x, y;
-        public static Vector2 zero => new Vector2();
-        public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0);
-    }
-
     public struct Quaternion
     {
         public float x, y, z, w;
