@@ -18,7 +18,7 @@ public class MicrophoneHandler : NetworkedBehaviour
     private bool sendMic = true;
     public AudioSource _audioSource;
 
-    private AudioClip c;
+    private AudioClip microphoneClip;
 
     void Start()
     {
@@ -46,11 +46,11 @@ public class MicrophoneHandler : NetworkedBehaviour
                 using (PooledBitWriter writer = PooledBitWriter.Get(stream))
                 {
                     int pos = Microphone.GetPosition(null);
-                    int diff = (pos - lastSample + c.samples) % c.samples;
+                    int diff = (pos - lastSample + microphoneClip.samples) % microphoneClip.samples;
                     if (diff > 0)
                     {
-                        float[] samples = new float[diff * c.channels];
-                        c.GetData(samples, lastSample);
+                        float[] samples = new float[diff * microphoneClip.channels];
+                        microphoneClip.GetData(samples, lastSample);
                         byte[] sampleBytes = ToByteArray(samples);
                         writer.WriteByteArray(sampleBytes);
                         InvokeServerRpcPerformance(OnServerReceived, stream, "AudioTransport");
@@ -80,7 +80,7 @@ public class MicrophoneHandler : NetworkedBehaviour
             float[] samples = ToFloatArray(reader.ReadByteArray());
 
             // Prepare our audiosource
-            if (_audioSource.clip != c)
+            if (_audioSource.clip != microphoneClip)
             {
                 Destroy(_audioSource.clip);
             }
@@ -127,12 +127,12 @@ public class MicrophoneHandler : NetworkedBehaviour
         if (initiate)
         {
             // Start recording from microphone
-            c = Microphone.Start(null, true, 1, FREQUENCY);
+            microphoneClip = Microphone.Start(null, true, 1, FREQUENCY);
             // Wait until the recording has started
             while (Microphone.GetPosition(null) < 0) { }
 
             sendMic = true;
-            _audioSource.clip = c;
+            _audioSource.clip = microphoneClip;
 
             using (PooledBitStream stream = PooledBitStream.Get())
             {
